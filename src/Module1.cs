@@ -79,7 +79,7 @@ internal partial class Module1
     /// Thread body: blocks with no timeout until the parent process handle is signalled, that is,
     /// until the parent exits.
     /// </summary>
-    internal static unsafe uint watcher(void* A_0)
+    internal static unsafe uint watcher(void* parameter)
     {
         WaitForSingleObject(ghParent, uint.MaxValue);
         CloseHandle(ghParent);
