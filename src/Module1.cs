@@ -8,7 +8,7 @@ internal partial class Module1
     /// </summary>
     internal static sbyte HexCharValue(sbyte c)
     {
-        switch ((int)((byte)c - 48))
+        switch ((byte)c - '0')
         {
             case 0:
                 return 0;
@@ -144,7 +144,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseLock(Ixreto.xv.Locker* c)
     {
-        ReleaseMutex(*(void**)c);
+        ReleaseMutex(c->hMutex);
     }
 
     internal static unsafe long SendMessage(HWND__* hWnd, uint Msg, ulong wParam, long lParam)
