@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 internal partial class Module1
 {
@@ -158,19 +159,19 @@ internal partial class Module1
         return resolution == "char" ? "--char" : "--word";
     }
 
-    internal static System.Windows.Forms.DialogResult ShowError(string err)
+    internal static DialogResult ShowError(string err)
     {
-        return System.Windows.Forms.MessageBox.Show(err, System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+        return MessageBox.Show(err, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
     }
 
-    internal static System.Windows.Forms.DialogResult ShowError(string err, System.Exception ex)
+    internal static DialogResult ShowError(string err, Exception ex)
     {
         if (ex != null)
         {
             // Appends the exception message after a colon; a null exception leaves the text
             // unchanged.
-            err = err + (": " + ex.Message);
+            err += ": " + ex.Message;
         }
-        return System.Windows.Forms.MessageBox.Show(err, System.Windows.Forms.Application.ProductName, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
+        return MessageBox.Show(err, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
     }
 }
