@@ -62,7 +62,7 @@ public unsafe class Module1Tests
     {
         Ixreto.xv.Locker l = new Ixreto.xv.Locker { hMutex = Module1.CreateNamedMutex(A("Tests.Mutex")) };
         IntPtr h = (IntPtr)l.hMutex;
-        Func<uint> other = () => Task.Run(() => Module1.WaitForSingleObject((void*)h, 0)).Result;
+        Func<uint> other = () => Task.Factory.StartNew(() => Module1.WaitForSingleObject((void*)h, 0), TaskCreationOptions.LongRunning).Result;
         Assert.Equal(0u, Module1.WaitForSingleObject(l.hMutex, 0));
         Assert.Equal(258u, other());
         Module1.ReleaseLock(&l);
